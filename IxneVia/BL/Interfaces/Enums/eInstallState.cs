@@ -1,0 +1,9 @@
+namespace IxneVia.BL.Interfaces.Enums
+{
+    public enum eInstallState
+    {
+        NotInstalled,
+        Installing,
+        Installed
+    }
+}

@@ -1,0 +1,10 @@
+namespace IxneVia.BL.Interfaces.Enums
+{
+    public enum eOnlineStatus
+    {
+        Offline,
+        Online,
+        Away,
+        Busy
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxneVia.BL.Interfaces.Service
+{
+    public interface IDockSkinsAPI
+    {
+        void setDefaultSkin(long callbackId);
+    }
+}
