@@ -2,7 +2,6 @@ using ODKv2API;
 using Xilium.CefGlue;
 using System;
 using System.Reflection;
-using IxneVia.BL.Interfaces.Logger;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

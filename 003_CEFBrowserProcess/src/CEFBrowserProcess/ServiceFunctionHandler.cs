@@ -2,7 +2,6 @@ using ODKv2API;
 using System;
 using System.Collections.Generic;
 using Xilium.CefGlue;
-using IxneVia.BL.Interfaces.JSDataStructures;
 
 namespace CEFBrowserProcess
 {

@@ -1,6 +1,5 @@
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ODKv2;
-using IxneVia.BL.Interfaces.ODKv2.JSDataStructures;
 using System.ComponentModel;
 #pragma warning disable 1591 // disable warnings of undocumented members
 

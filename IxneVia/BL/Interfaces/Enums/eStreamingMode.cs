@@ -1,0 +1,6 @@
+namespace IxneVia.BL.Interfaces.Enums
+{
+    public enum eStreamingMode
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace IxneVia.BL.Interfaces.ODKv2
+{
+    public enum eStreamEncoderPreset_NVIDIA
+    {
+    }
+}
