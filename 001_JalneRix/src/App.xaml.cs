@@ -16,7 +16,6 @@ using IxneVia.BL.Interfaces;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using IxneviaBrowser.SharedLib.Objects;
 using JalneRix.Dependencies;
 using JalneRix.Web;
 using Xilium.CefGlue;

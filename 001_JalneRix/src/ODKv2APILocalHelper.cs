@@ -11,6 +11,7 @@ using IxneVia.BL.Interfaces.Service;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.CommonUtils.Logging;
 using JalneRix;
+using ODKv2API;
 
 namespace JalneRix
 {
@@ -248,7 +249,7 @@ namespace JalneRix
             {
                 // Every pending callback, recurring ones included, gets one error result and is
                 // dropped, so the page does not wait forever after the link is lost.
-                callback(new { status = "error", error = "no connection to Talnelia." });
+                callback.Invoke(new { status = "error", error = "no connection to Talnelia." });
             }
         }
 
@@ -445,7 +446,7 @@ namespace JalneRix
                         s_Callbacks.Remove(callbackId);
                     }
 
-                    callback(args);
+                    callback.Invoke(args);
                     s_Logger.LogVerbose("invoked {0}callback id: {1}", removeAfterInvoking ? "and removed " : string.Empty, callbackId);
                 }
                 else

@@ -3,7 +3,6 @@ using CEFBrowserView;
 using IxneVia.BL.Communication;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.BL.Interfaces.Web;
-using ODKv2API = IxneVia.BL.Interfaces.Service.ODKv2API;
 
 namespace JalneRix
 {

@@ -5,7 +5,6 @@ using IxneVia.BL.Communication;
 using IxneVia.BL.Interfaces.Service;
 using IxneVia.BL.Interfaces.Web;
 using IxneVia.Client.CommonUtils.SharedFramework;
-using ODKv2API = IxneVia.BL.Interfaces.Service.ODKv2API;
 
 namespace JalneRix
 {

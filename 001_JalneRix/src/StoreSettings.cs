@@ -183,7 +183,7 @@ namespace JalneRix
     }
   }
 
-  static class Utils
+  static partial class Utils
   {
     private static readonly ILogger s_Logger = LogHelper.GetLogger();
     private static StoreSettings s_StoreSettings;

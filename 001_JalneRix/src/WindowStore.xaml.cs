@@ -84,7 +84,7 @@ namespace JalneRix
 
             DataContext = WindowStoreViewModel.Instance;
 
-            m_BrowserView = new StoreControlBrowserView(fromStoreWindowEntry: true);
+            m_BrowserView = new StoreControlBrowserView(withAPIs: true);
 
             // A category needs a section. A category given without a section is ignored and the
             // base URL is used.
