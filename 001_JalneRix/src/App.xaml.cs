@@ -84,7 +84,7 @@ namespace JalneRix
 
 		private void WatchDogThreadTask()
 		{
-			if (Thread.CurrentThread.ThreadState != System.Threading.ThreadState.Running)
+			if ((Thread.CurrentThread.ThreadState & ~System.Threading.ThreadState.Background) != System.Threading.ThreadState.Running)
 				return;
 
 			Thread.Sleep(Globals.DockWatchDogDelayMiliSec);
@@ -152,7 +152,7 @@ namespace JalneRix
 
 				try
 				{
-					if (Thread.CurrentThread.ThreadState == System.Threading.ThreadState.Running && !bExit)
+					if ((Thread.CurrentThread.ThreadState & ~System.Threading.ThreadState.Background) == System.Threading.ThreadState.Running && !bExit)
 					{
 						Thread.Sleep(5000);
 					}

@@ -801,7 +801,7 @@ namespace JalneRix
             public void onDefaultSkinLoaded()
             {
                 AppsManager.Instance.NotifySkinChanged(OwDefaultSkinAppData.DefaultSkinApp.UID);
-                InvokeEventInternal("onDefaultSkinLoaded", null);
+                InvokeEventInternal("onDefaultSkinLoaded", null, "skins");
             }
 
             #endregion IStoreAppsCallbackAPI

@@ -116,15 +116,13 @@ namespace Xilium.CefGlue
 
     public sealed partial class CefSchemeRegistrar
     {
-        private readonly HashSet<string> m_Schemes = new HashSet<string>();
-
         internal CefSchemeRegistrar()
         {
         }
 
         public bool AddCustomScheme(string schemeName, bool isStandard, bool isLocal, bool isDisplayIsolated)
         {
-            return m_Schemes.Add(schemeName.ToLowerInvariant());
+            return true;
         }
     }
 }

@@ -74,7 +74,8 @@ namespace CEFBrowserView.Tests
             public object[] Removed;
             public ShopItemsAPI(Host host) : base(host, "Shop") { }
             protected override string Name { get { return "items"; } }
-            public void remove(string uid, JSFunctionDescriptor callback = null) { Removed = new object[] { uid, callback }; }
+            // Declared as the product's classes do: the default is on the interface only.
+            public void remove(string uid, JSFunctionDescriptor callback) { Removed = new object[] { uid, callback }; }
         }
 
         class ScriptFunction : CefV8Handler
@@ -137,7 +138,7 @@ namespace CEFBrowserView.Tests
             get(host, "Shop.onOpened.addListener").ExecuteFunction(null, new[] { CefV8Value.CreateFunction("opened", opened) });
             get(host, "Shop.items.onRemoved.addListener").ExecuteFunction(null, new[] { CefV8Value.CreateFunction("removed", removed) });
 
-            // Only the object at the call's path runs it; a missing optional argument takes its default.
+            // Only the object at the call's path runs it; a missing optional argument is passed as null.
             get(host, "Shop.items.remove").ExecuteFunction(null, new[] { CefV8Value.CreateString("u9") });
             host.Deliver();
             Assert.Equal(new object[] { "u9", null }, items.Removed);

@@ -120,7 +120,7 @@ namespace Ixnevia.Cef
                 object[] values = new object[parameters.Length];
                 for (int i = 0; i < parameters.Length; i++)
                 {
-                    values[i] = i < args.Count ? convertArg(args, i, parameters[i].ParameterType) : parameters[i].DefaultValue;
+                    values[i] = i < args.Count ? convertArg(args, i, parameters[i].ParameterType) : parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null;
                 }
 
                 method.Invoke(this, values);

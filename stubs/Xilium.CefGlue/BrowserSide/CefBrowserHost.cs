@@ -1,7 +1,6 @@
 // Stand-in for CefGlue's browser host (the browser process's side of a browser): it creates a
 // browser for a client, hands it to the client's life span handler and loads its URL; it paints
-// blank frames of the size the render handler gives (there is no page engine) and keeps zoom,
-// focus and the input sent to the page.
+// blank frames of the size the render handler gives (there is no page engine) and keeps zoom.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +13,8 @@ namespace Xilium.CefGlue
     {
         private readonly CefBrowser m_Browser;
         internal readonly CefClient m_Client;
-        internal readonly List<object> m_Input = new List<object>();
         internal bool m_Closed;
         private double m_ZoomLevel;
-        private bool m_Focused;
 
         private CefBrowserHost(CefBrowser browser, CefClient client)
         {
@@ -75,38 +72,26 @@ namespace Xilium.CefGlue
 
         public void SendFocusEvent(bool setFocus)
         {
-            m_Focused = setFocus;
         }
 
         public void SendCaptureLostEvent()
         {
-            m_Input.Add("CaptureLost");
         }
 
         public void SendMouseMoveEvent(CefMouseEvent mouseEvent, bool mouseLeave)
         {
-            m_Input.Add(mouseEvent);
         }
 
         public void SendMouseClickEvent(CefMouseEvent mouseEvent, CefMouseButtonType button, bool mouseUp, int clickCount)
         {
-            m_Input.Add(mouseEvent);
         }
 
         public void SendMouseWheelEvent(CefMouseEvent mouseEvent, int deltaX, int deltaY)
         {
-            m_Input.Add(mouseEvent);
         }
 
-        /// <summary>
-        /// Keys reach the page only while the browser has the focus.
-        /// </summary>
         public void SendKeyEvent(CefKeyEvent keyEvent)
         {
-            if (m_Focused)
-            {
-                m_Input.Add(keyEvent);
-            }
         }
 
         /// <summary>
@@ -211,8 +196,6 @@ namespace Xilium.CefGlue
 
     public sealed partial class CefFrame
     {
-        internal byte[] m_LoadedContent;
-
         /// <summary>
         /// The request handler may cancel the load; a URL of a registered scheme is served by its
         /// handler factory, any other gets no response (status 0: the stand-in has no network).
@@ -239,7 +222,7 @@ namespace Xilium.CefGlue
 
             Url = url;
             Browser.setLoading(true);
-            int status = CefRuntime.ServeRequest(Browser, this, request, out m_LoadedContent);
+            int status = CefRuntime.ServeRequest(Browser, this, request);
             CefLoadHandler loadHandler = client.GetLoadHandler();
             if (loadHandler != null)
             {

@@ -1,6 +1,6 @@
 // Stand-in for CefGlue's requests, resource handlers and scheme handler factories, and the
 // runtime's scheme and cross-origin registrations: a registered factory's handler serves a load of
-// its scheme, its data read once its callback was continued.
+// its scheme, its response status read once its callback was continued.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,7 +10,6 @@ namespace Xilium.CefGlue
     public static partial class CefRuntime
     {
         private static readonly Dictionary<string, CefSchemeHandlerFactory> s_SchemeHandlerFactories = new Dictionary<string, CefSchemeHandlerFactory>();
-        private static readonly List<string[]> s_CrossOriginWhitelist = new List<string[]>();
 
         /// <summary>
         /// A null domain serves every host of the scheme.
@@ -26,19 +25,14 @@ namespace Xilium.CefGlue
 
         public static bool AddCrossOriginWhitelistEntry(string sourceOrigin, string targetProtocol, string targetDomain, bool allowTargetSubdomains)
         {
-            lock (s_CrossOriginWhitelist)
-            {
-                s_CrossOriginWhitelist.Add(new[] { sourceOrigin, targetProtocol, targetDomain, allowTargetSubdomains.ToString() });
-            }
             return true;
         }
 
         /// <summary>
-        /// Returns the response status and the body read; 0 and no body when no handler answered.
+        /// Returns the response status; 0 when no handler answered.
         /// </summary>
-        internal static int ServeRequest(CefBrowser browser, CefFrame frame, CefRequest request, out byte[] body)
+        internal static int ServeRequest(CefBrowser browser, CefFrame frame, CefRequest request)
         {
-            body = null;
             Uri uri;
             CefSchemeHandlerFactory factory = null;
             if (Uri.TryCreate(request.Url, UriKind.Absolute, out uri))
@@ -63,15 +57,6 @@ namespace Xilium.CefGlue
             long length;
             string redirectUrl;
             handler.GetResponseHeaders(response, out length, out redirectUrl);
-
-            using (MemoryStream stream = new MemoryStream())
-            {
-                int bytesRead;
-                while (handler.ReadResponse(stream, 4096, out bytesRead, callback) && bytesRead > 0)
-                {
-                }
-                body = stream.ToArray();
-            }
             return response.Status;
         }
     }
