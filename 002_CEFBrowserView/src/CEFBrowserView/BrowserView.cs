@@ -107,7 +107,7 @@ namespace CEFBrowserView
 		{
 			if (this._browser != null)
 			{
-				this._browser.GetMainFrame().ExecuteJavaScript(javaScript, null, 0);
+				(frameName == null ? this._browser.GetMainFrame() : this._browser.GetFrame(frameName)).ExecuteJavaScript(javaScript, null, 0);
 			}
 		}
 		
@@ -404,8 +404,7 @@ namespace CEFBrowserView
 
 			CefBrowserHost.CreateBrowser(_windowInfo, _cefClient, _browserSettings, (!String.IsNullOrEmpty(_startUrl)) ? _startUrl : "about:blank", _requestContext);
 			
-			//make sure we don't set the start url and not navigate
-			_startUrl	= null;
+			// _startUrl keeps the URL the browser was created with, so HandleAfterCreated does not load it again
 			_created	= true;
 		}
 
