@@ -252,8 +252,8 @@ namespace JalneRix
 
 				try
 				{
-					Environment.SetEnvironmentVariable("TMP", "%USERPROFILE%\\AppData\\Local\\Temp");
-					Environment.SetEnvironmentVariable("TEMP", "%USERPROFILE%\\AppData\\Local\\Temp");
+					Environment.SetEnvironmentVariable("TMP", Environment.ExpandEnvironmentVariables("%USERPROFILE%\\AppData\\Local\\Temp"));
+					Environment.SetEnvironmentVariable("TEMP", Environment.ExpandEnvironmentVariables("%USERPROFILE%\\AppData\\Local\\Temp"));
 				}
 				catch (Exception ex2)
 				{
@@ -329,6 +329,12 @@ namespace JalneRix
 				{
 					s_Logger.LogWarning(string.Format("fail retrieve store config param on attempt number {0}: {1}",
 						attempt + 1, ex));
+					// A request object can be sent only once, so the next attempt gets a new one.
+					HttpWebRequest failed = (HttpWebRequest)obj;
+					HttpWebRequest retry = (HttpWebRequest)WebRequest.Create(failed.RequestUri);
+					retry.Method = failed.Method;
+					retry.UserAgent = failed.UserAgent;
+					obj = retry;
 					if (attempt == 4)
 					{
 						s_Logger.LogError("Giving up on store config params, continuing without...");
@@ -454,7 +460,7 @@ namespace JalneRix
 			{
 				args += " -ARR 1";
 			}
-			else if (autoRestoreRestarts >= 3)
+			if (autoRestoreRestarts < 3)
 			{
 				s_Logger.LogInfo("Registering for restart with commandline: " + args);
 				ApplicationRecovery.RegisterForRestart(args);
@@ -674,7 +680,7 @@ namespace JalneRix
 			}
 			catch (Exception e)
 			{
-				((App)Current).m_MainWindow.BrowserView.StoreAPI.ShowErrorMessage("Error while trying to load dock: " + e, new string[] {"Restart"});
+				((App)Current).m_MainWindow?.BrowserView.StoreAPI.ShowErrorMessage("Error while trying to load dock: " + e, new string[] {"Restart"});
 			}
 
 			return false;

@@ -172,8 +172,12 @@ namespace JalneRix
         {
             // The queue is copied and cleared first, so a call that queues new work while running
             // is kept for a later flush and is not lost or run twice in this loop.
-            MethodCallDescriptor[] methods = s_WaitingMethods.ToArray();
-            s_WaitingMethods.Clear();
+            MethodCallDescriptor[] methods;
+            lock (s_WaitingMethods)
+            {
+                methods = s_WaitingMethods.ToArray();
+                s_WaitingMethods.Clear();
+            }
 
             s_Logger.LogInfo("invoking {0} waiting methods", methods.Length);
 
@@ -338,13 +342,15 @@ namespace JalneRix
                 s_Logger.LogInfo("CheckConnectionState - not connected to dock. queuing method {0} for later invocation.", method.Method.Name);
 
                 // Queued calls keep their argument array and run once CompleteConnectionToDock
-                // calls InvokeWaitingDockMethods. The list is not locked, so adding here and
-                // draining there must not overlap.
-                s_WaitingMethods.Add(new MethodCallDescriptor()
+                // calls InvokeWaitingDockMethods; the list is locked while adding and draining.
+                lock (s_WaitingMethods)
                 {
-                    Delegate = method,
-                    Params = parameters
-                });
+                    s_WaitingMethods.Add(new MethodCallDescriptor()
+                    {
+                        Delegate = method,
+                        Params = parameters
+                    });
+                }
             }
 
             // This is reached both when the call was just queued and when the 15 second limit

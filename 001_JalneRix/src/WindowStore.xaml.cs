@@ -48,15 +48,14 @@ namespace JalneRix
             try
             {
                 // Saved bounds are used only if both sizes are positive and the location is
-                // non-negative and smaller than the saved size on each axis. For example, location
-                // (200,100) with size 1200x800 is accepted, but (1300,100) with that size is
-                // rejected and the default size is centred.
+                // non-negative and inside the virtual screen on each axis; otherwise the default
+                // size is centred.
                 if ((lastSize.Width > 0) && (lastSize.Width < int.MaxValue) &&
                     (lastSize.Height > 0) && (lastSize.Height < int.MaxValue) &&
                     (lastLocation.X >= 0) && (lastLocation.X < int.MaxValue) &&
-                    (lastLocation.X < lastSize.Width) &&
+                    (lastLocation.X < SystemParameters.VirtualScreenWidth) &&
                     (lastLocation.Y >= 0) && (lastLocation.Y < int.MaxValue) &&
-                    (lastLocation.Y < lastSize.Height))
+                    (lastLocation.Y < SystemParameters.VirtualScreenHeight))
                 {
                     Top = lastLocation.Y;
                     Left = lastLocation.X;

@@ -264,9 +264,10 @@ namespace JalneRix
             foreach (KeyValuePair<StoreSettingsData, StoreManifestStructure> pair in foundVersions)
             {
                 // Keeps only versions whose minimum client version is at most the client version,
-                // which matches the version default in IStoreAPI; a malformed version string
-                // throws and aborts the whole search.
-                if (new Version(pair.Value.Metadata.MinimumIxneviaVersion) <= new Version("0.85.199.0"))
+                // which matches the version default in IStoreAPI; a missing or malformed version
+                // string skips that candidate.
+                Version minimumVersion;
+                if (Version.TryParse(pair.Value.Metadata.MinimumIxneviaVersion, out minimumVersion) && minimumVersion <= new Version("0.85.199.0"))
                 {
                     compatibleVersions.Add(pair.Key, pair.Value);
                 }
@@ -276,7 +277,7 @@ namespace JalneRix
             // Descending by active version so the newest compatible store is tried first.
             result.Sort((first, second) => second.ActiveVersion.CompareTo(first.ActiveVersion));
 
-            if (result.Count == 0)
+            if (result.Count == 0 && Debugger.IsAttached)
             {
                 // Pauses an attached debugger when nothing compatible exists; the empty array is
                 // still returned so the constructor can report it.
@@ -310,14 +311,11 @@ namespace JalneRix
                 Directory.CreateDirectory(HelperCommonConfiguration.JalneRixVersionsFolder);
             }
 
-            // The file just read is discarded and replaced, so fields such as the watchdog
-            // settings are written as zero.
-            currentAppStoreData = new StoreSettingsData
-                {
-                    ActiveVersion = Version,
-                    LastWorkingVersionPath = StoreVersionPath,
-                    LastWorkingVersion = Version
-                };
+            // The file just read keeps its other fields, such as the watchdog settings.
+            currentAppStoreData = currentAppStoreData ?? new StoreSettingsData();
+            currentAppStoreData.ActiveVersion = Version;
+            currentAppStoreData.LastWorkingVersionPath = StoreVersionPath;
+            currentAppStoreData.LastWorkingVersion = Version;
 
             string value = JsonConvert.SerializeObject(currentAppStoreData);
             File.WriteAllText(path, value);

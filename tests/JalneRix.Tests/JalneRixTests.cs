@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.IO.Pipes;
 using System.Threading;
 using CEFBrowserProcess;
@@ -19,6 +22,41 @@ namespace JalneRix.Tests
                 value = value.GetValue(name);
             }
             return value;
+        }
+
+        class StatusClient : CefClient
+        {
+            internal readonly List<int> Statuses = new List<int>();
+
+            class StatusHandler : CefLoadHandler
+            {
+                internal List<int> Statuses;
+
+                protected override void OnLoadEnd(CefBrowser browser, CefFrame frame, int httpStatusCode)
+                {
+                    Statuses.Add(httpStatusCode);
+                }
+            }
+
+            protected override CefLoadHandler GetLoadHandler()
+            {
+                return new StatusHandler { Statuses = Statuses };
+            }
+        }
+
+        [Fact]
+        public void StoreResourceUrlsServeTheIconOfAnInstalledAppOnly()
+        {
+            // the registration App.initCEF makes
+            CefRuntime.RegisterSchemeHandlerFactory("jalnerix-resource", null, (CefSchemeHandlerFactory)Activator.CreateInstance(
+                typeof(DockStoreApiClient).Assembly.GetType("JalneRix.Web.StoreSchemeHandlerFactory"), true));
+            AppsManager.Instance.SetLocalApps(new[] { new LocalAppData { UID = "app-uid", IconPathOnDisk = Path.GetTempFileName() } });
+            StatusClient client = new StatusClient();
+
+            CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, new CefBrowserSettings(), "jalnerix-resource://app/app-uid/icon", null);
+            CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, new CefBrowserSettings(), "jalnerix-resource://app/other-uid/icon", null);
+
+            Assert.Equal(new[] { 200, 0 }, client.Statuses);
         }
 
         [Fact]

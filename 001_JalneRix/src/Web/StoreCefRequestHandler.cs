@@ -20,7 +20,7 @@ namespace JalneRix.Web
       {
         s_Uri = new Uri(WindowStoreViewModel.Instance.BaseURL);
       }
-      var baseUrlString = s_Uri.Scheme + "://" + s_Uri.Authority;
+      var baseUrlString = s_Uri.Scheme + "://" + s_Uri.Authority + "/";
       // Only main-frame loads are filtered; subresources from any host load normally.
       if (request.ResourceType != CefResourceType.MainFrame || request.Url.StartsWith(baseUrlString, StringComparison.OrdinalIgnoreCase) ||
                 request.Url.StartsWith("chrome-devtools://") || request.Url.StartsWith("promo", StringComparison.OrdinalIgnoreCase) || request.Url.StartsWith("jalnerix", StringComparison.OrdinalIgnoreCase))

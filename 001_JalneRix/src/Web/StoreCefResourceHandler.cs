@@ -55,8 +55,8 @@ namespace JalneRix.Web
           return HandleSkinResourceUrl(uri, callback);
         }
       }
-      // Unknown schemes or hosts return true without calling Continue.
-      return true;
+      // Unknown schemes or hosts cancel the request.
+      return false;
     }
 
     private bool handleFileResourceUrl(CefRequest request, Uri uri, CefCallback callback)
@@ -142,10 +142,10 @@ namespace JalneRix.Web
       if (uri.Segments.Length >= 3)
       {
         string appUid = uri.Segments[1].Remove(uri.Segments[1].Length - 1);
-        // A null result throws at the next line, since appData is not checked here.
+        // A uid that names no installed app gives no icon path, so the request fails.
         LocalAppData appData = AppsManager.Instance.GetAppData(appUid);
 
-        String iconPathOnDisk = appData.IconPathOnDisk;
+        String iconPathOnDisk = appData?.IconPathOnDisk;
 
         if (File.Exists(iconPathOnDisk))
         {
@@ -371,7 +371,8 @@ namespace JalneRix.Web
         }
 
         // Create a new image that we'll paste the icon into.
-        var previewImage = new Bitmap(256, 128);
+        using (appIconBitmap)
+        using (var previewImage = new Bitmap(256, 128))
         using (Graphics gr = Graphics.FromImage(previewImage))
         {
           gr.SmoothingMode = SmoothingMode.HighQuality;
@@ -380,7 +381,7 @@ namespace JalneRix.Web
           Rectangle appIconPos = new Rectangle(4, 0, 128, 128);
           // Source x 252 to 372 goes to the left half at x 4, and source x 0 to 120 to the right
           // at x 124, giving a 256 by 128 image.
-          gr.DrawImage(appIconBitmap, appIconPos, 252, 128, 120, 128, GraphicsUnit.Pixel);
+          gr.DrawImage(appIconBitmap, appIconPos, 252, 0, 120, 128, GraphicsUnit.Pixel);
           Rectangle appIconPos2 = new Rectangle(124, 0, 128, 128);
           gr.DrawImage(appIconBitmap, appIconPos2, 0, 0, 120, 128, GraphicsUnit.Pixel);
 
