@@ -105,6 +105,40 @@ namespace AIMPHTTPRemote.Tests
         }
 
         [Fact]
+        public void AFailedFirstPollEndsDisconnectedAndConnectWorksAgain()
+        {
+            // A plugin that accepts the socket but answers every action with an empty reply,
+            // which is no status.
+            int port = FreePort();
+            HttpListener plugin = new HttpListener();
+            plugin.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            plugin.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        plugin.GetContext().Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            List<eAIMPConnectionState> states = new List<eAIMPConnectionState>();
+            m_Remote.AIMPConnectionStateChanged += (s, e) => states.Add(m_Remote.AIMPConnectionState);
+
+            m_Remote.Connect(port, "127.0.0.1");
+            plugin.Close();
+            Assert.Equal(new[] { eAIMPConnectionState.Connecting, eAIMPConnectionState.Disconnected }, states.ToArray());
+
+            m_Remote.Connect(m_Port, "127.0.0.1");
+            Assert.Equal(eAIMPConnectionState.Connected, m_Remote.AIMPConnectionState);
+            Assert.Equal(50, m_Remote.Volume);
+        }
+
+        [Fact]
         public void ConnectWhereNothingListensThrows()
         {
             m_Player.Stop();

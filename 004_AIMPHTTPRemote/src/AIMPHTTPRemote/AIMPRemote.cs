@@ -199,8 +199,12 @@ namespace AIMPHttpRemote
             if (m_Client.Connected)
             {
                 // The first poll runs before the state becomes Connected; if it fails, Disconnect
-                // runs and the state is then overwritten with Connected.
+                // runs and Connect returns with the state Disconnected and no poll loop.
                 pollAIMPStatus();
+                if (AIMPConnectionState == eAIMPConnectionState.Disconnected)
+                {
+                    return;
+                }
                 AIMPConnectionState = eAIMPConnectionState.Connected;
 
                 // get updates
