@@ -191,11 +191,21 @@ namespace AIMPHttpRemote
             if (Key != null)
             {
                 appLocation = Key.GetValue(null) as string;
+                Key.Close();
             }
 
             // The TcpClient constructor throws when the host refuses, so a failed connect surfaces
-            // as an exception rather than the Disconnected branch.
-            m_Client = new TcpClient(m_AIMPHost, m_Port);
+            // as an exception rather than the Disconnected branch; the state is set to Disconnected
+            // before it is rethrown.
+            try
+            {
+                m_Client = new TcpClient(m_AIMPHost, m_Port);
+            }
+            catch (Exception)
+            {
+                AIMPConnectionState = eAIMPConnectionState.Disconnected;
+                throw;
+            }
             if (m_Client.Connected)
             {
                 // The first poll runs before the state becomes Connected; if it fails, Disconnect
@@ -237,10 +247,11 @@ namespace AIMPHttpRemote
             // Setting the state first stops the poll loop on its next check even if closing the
             // socket throws.
             AIMPConnectionState = eAIMPConnectionState.Disconnected;
-            if (m_Client != null)
+            // Taken in one step, so a poll and a command that fail together do not both close it.
+            TcpClient client = Interlocked.Exchange(ref m_Client, null);
+            if (client != null)
             {
-                m_Client.Close();
-                m_Client = null;
+                client.Close();
             }
         }
 
