@@ -1,5 +1,5 @@
 // Stand-in for CefGlue's script (V8) values and contexts. Values are plain .NET objects: a number is
-// an int when it is whole, each value has one kind (an array or a function is not an "object"), an
+// an int when it is whole, each value has one kind (though, as in CEF, an array or a function also counts as an "object"), an
 // object reads a property registered with an access control through its CefV8Accessor, and a function
 // runs its CefV8Handler inside the context it was created in.
 using System;
@@ -96,7 +96,7 @@ namespace Xilium.CefGlue
         public bool IsString { get { return m_Kind == Kind.String; } }
         public bool IsDate { get { return m_Kind == Kind.Date; } }
         public bool IsArray { get { return m_Kind == Kind.Array; } }
-        public bool IsObject { get { return m_Kind == Kind.Object; } }
+        public bool IsObject { get { return m_Kind == Kind.Object || m_Kind == Kind.Array || m_Kind == Kind.Function; } }
         public bool IsFunction { get { return m_Kind == Kind.Function; } }
 
         public bool IsInt

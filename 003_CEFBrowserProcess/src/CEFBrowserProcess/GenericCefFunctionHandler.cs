@@ -155,7 +155,7 @@ namespace CEFBrowserProcess
 
                         m_Owner.setFunctionCallback(m_Frame, guid, new CefFunc(CefV8Context.GetCurrentContext(), arg, name));
                     }
-                    else if (arg.IsObject)
+                    else if (arg.IsObject && !arg.IsArray)
                     {
                         if (arg.HasValue("nodeName"))
                         {
