@@ -90,6 +90,7 @@ namespace CEFBrowserProcess.Tests
         [Theory]
         [InlineData("ixnevia://store/index.html", true, false)]
         [InlineData("https://games.vendor.example/", true, false)]
+        [InlineData("http://games.vendor.example/", false, false)]
         [InlineData("promo://offer/", false, true)]
         [InlineData("http://elsewhere.example/", false, false)]
         public void PagesGetTheObjectsOfTheirSchemeAndHost(string url, bool ixnevia, bool promotions)

@@ -269,7 +269,7 @@ namespace CEFBrowserProcess
 
         private bool isAllowedWebUri(Uri uri)
         {
-            if (uri.Scheme != "http" && uri.Scheme != "https")
+            if (uri.Scheme != "https")
             {
                 return false;
             }
