@@ -107,13 +107,14 @@ namespace CEFBrowserProcess.Tests
         [Fact]
         public void InjectedObjectsCarryDefaultsMethodsEventsAndEnums()
         {
-            CefBrowser browser = open("ixnevia://store/");
+            CefBrowser browser = open("ixnevia://store/", "-owapi=ODKv2API.ITrees, CEFBrowserProcess.Tests");
             Assert.Equal("0.85.199.0", get(browser, "ixnevia.version").GetStringValue());
             Assert.True(get(browser, "_IxneviaMarketplace.widgetState").IsUndefined);
             Assert.True(get(browser, "ixnevia.windows.close").IsFunction);
             Assert.True(get(browser, "IxneviaExtensions.onAppInstalled.removeListener").IsFunction);
             Assert.Equal("desktopOnly", get(browser, "ixnevia.streaming.enums.StreamMouseCursor.desktopOnly").GetStringValue());
             Assert.Equal("nv_nvenc", get(browser, "ixnevia.streaming.enums.eStreamEncoder.nv_nvenc").GetStringValue());
+            Assert.Equal("leaf", get(browser, "ITrees.enums.eLeafKind.leaf").GetStringValue());
         }
 
         [Fact]
@@ -174,5 +175,22 @@ namespace CEFBrowserProcess.Tests
             Assert.False(child.HasSwitch("disable-gpu-compositing"));
             Assert.Equal("30", child.GetSwitchValue("off-screen-frame-rate"));
         }
+    }
+}
+
+namespace ODKv2API
+{
+    public enum eLeafKind { bud, leaf }
+
+    // A parameter type that refers to itself, as a tree's node does.
+    public class TreeNode
+    {
+        public TreeNode parent { get; set; }
+        public eLeafKind kind { get; set; }
+    }
+
+    public interface ITrees
+    {
+        void plant(TreeNode node);
     }
 }

@@ -877,6 +877,8 @@ namespace CEFBrowserProcess
 
                     if (enumObject == null)
                     {
+                        // Marks the type as visited, so a type that refers to itself is walked once.
+                        getOrCreateObject(absolutePath, context);
                         PropertyInfo[] innerProperties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                         foreach (PropertyInfo innerPi in innerProperties)
                         {
