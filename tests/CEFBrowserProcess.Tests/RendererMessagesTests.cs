@@ -129,10 +129,10 @@ namespace CEFBrowserProcess.Tests
             CefFrame side = CreateFrame(browser.GetMainFrame(), "side", "ixnevia://store/side.html");
             Page page = new Page();
             call(get(side, "ixnevia.settings.getCurrentIxneviaLanguage"), fn(page));
-            send(browser, "AsyncInvokeFunction", kept(browser), new object[] { "S_en", "O_{\"a\":[1,{\"b\":\"c\"}]}", 7, 2.5, false, null, new object[] { "x", 3 } });
+            send(browser, "AsyncInvokeFunction", kept(browser), new object[] { "S_en", "O_{\"a\":[1,{\"b\":\"c\"}],\"t\":1700000000000}", 7, 2.5, false, null, new object[] { "x", 3 } });
             CefV8Value[] args = page.Calls.Single();
-            Assert.Equal(new object[] { "en", 1, "c", 7, 2.5, false, true, "x", true }, new object[] { args[0].GetStringValue(), get(args[1], "a").GetValue(0).GetIntValue(),
-                get(args[1], "a").GetValue(1).GetValue("b").GetStringValue(), args[2].GetIntValue(), args[3].GetDoubleValue(), args[4].GetBoolValue(), args[5].IsNull,
+            Assert.Equal(new object[] { "en", 1, "c", 1700000000000.0, 7, 2.5, false, true, "x", true }, new object[] { args[0].GetStringValue(), get(args[1], "a").GetValue(0).GetIntValue(),
+                get(args[1], "a").GetValue(1).GetValue("b").GetStringValue(), get(args[1], "t").GetDoubleValue(), args[2].GetIntValue(), args[3].GetDoubleValue(), args[4].GetBoolValue(), args[5].IsNull,
                 args[6].GetValue(0).GetStringValue(), args[6].GetValue(1).IsNull });
         }
 

@@ -203,7 +203,7 @@ namespace CEFBrowserProcess
             else if (value is int)
                 v8Param = CefV8Value.CreateInt((int)value);
             else if (value is long)
-                v8Param = CefV8Value.CreateInt((int)((long)value));
+                v8Param = CefV8Value.CreateDouble((long)value);
             else if (value is double)
                 v8Param = CefV8Value.CreateDouble((double)value);
             else if (value is bool)
