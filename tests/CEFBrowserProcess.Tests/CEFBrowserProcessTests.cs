@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xilium.CefGlue;
@@ -128,14 +129,21 @@ namespace CEFBrowserProcess.Tests
             call(browser, "IxneviaGamesStore.ExecuteAction", CefV8Value.CreateString("go"), CefV8Value.CreateDouble(2.5), CefV8Value.CreateFunction("done", page));
             call(browser, "ixnevia.streaming.changeVolume", CefV8Value.CreateInt(1), audio, CefV8Value.CreateNull());
             call(browser, "iWolf.ForcePreloader", CefV8Value.CreateBool(true));
+            // A renderer whose locale writes a decimal comma still sends the JSON's numbers with a point.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            mic.SetValue("volume", CefV8Value.CreateDouble(0.5));
+            call(browser, "IxneviaGamesStore.ExecuteAction", CefV8Value.CreateString("go"), mic);
+            CultureInfo.CurrentCulture = culture;
 
             var sent = CefRenderHost.GetSentMessages(browser);
             Assert.All(sent, m => Assert.Equal("FunctionCallback", m.Name));
-            Assert.Equal(new[] { "IxneviaGamesStore", "ExecuteAction", "ixnevia.streaming", "changeVolume", "iWolf", "ForcePreloader" },
+            Assert.Equal(new[] { "IxneviaGamesStore", "ExecuteAction", "ixnevia.streaming", "changeVolume", "iWolf", "ForcePreloader", "IxneviaGamesStore", "ExecuteAction" },
                 sent.SelectMany(m => new[] { m.Arguments.GetString(0), m.Arguments.GetString(1) }));
             CefListValue first = sent[0].Arguments.GetList(2), second = sent[1].Arguments.GetList(2);
-            Assert.Equal(new object[] { "S_go", 2.5, 1, "O_{\"mic\":{\"volume\":\"30\"}}", CefValueType.Null, true },
-                new object[] { first.GetString(0), first.GetDouble(1), second.GetInt(0), second.GetString(1), second.GetValueType(2), sent[2].Arguments.GetList(2).GetBool(0) });
+            Assert.Equal(new object[] { "S_go", 2.5, 1, "O_{\"mic\":{\"volume\":\"30\"}}", CefValueType.Null, true, "O_{\"volume\":\"0.5\"}" },
+                new object[] { first.GetString(0), first.GetDouble(1), second.GetInt(0), second.GetString(1), second.GetValueType(2), sent[2].Arguments.GetList(2).GetBool(0),
+                sent[3].Arguments.GetList(2).GetString(1) });
 
             // The function argument is kept for the browser process to call later.
             CefProcessMessage invoke = CefProcessMessage.Create("AsyncInvokeFunction");

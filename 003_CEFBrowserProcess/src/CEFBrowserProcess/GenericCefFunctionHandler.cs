@@ -2,6 +2,7 @@ using ODKv2API;
 using IxneVia.BL.Interfaces.ODKv2;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -390,7 +391,7 @@ namespace CEFBrowserProcess
             }
             else if (val.IsDouble)
             {
-                sb.Append(val.GetDoubleValue());
+                sb.Append(val.GetDoubleValue().ToString(CultureInfo.InvariantCulture));
             }
             else if (val.IsInt)
             {
