@@ -223,6 +223,11 @@ namespace CEFBrowserProcess.Tests
             Assert.Equal(new object[] { "t", 3, 0.5, true, new object[] { 1, "a" } }, ScriptService.s_Created.Received);
             Assert.Equal("t3", done.Calls.Single()[0].GetStringValue());
             Assert.Equal(2, changed.Calls.Single()[0].GetIntValue());
+
+            // A collection's indexer is no property that the page can read.
+            Page listed = new Page();
+            call(service.GetValue("List"), fn(listed));
+            Assert.Equal(1, listed.Calls.Single()[0].GetValue("Count").GetIntValue());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace CEFBrowserProcess.Tests
 {
@@ -33,6 +34,11 @@ namespace CEFBrowserProcess.Tests
 
         public void Watch(EventHandler handler)
         {
+        }
+
+        public void List(Action<object> done)
+        {
+            done(new List<string> { "a" });
         }
     }
 }

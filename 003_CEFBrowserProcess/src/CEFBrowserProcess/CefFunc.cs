@@ -239,6 +239,10 @@ namespace CEFBrowserProcess
 
             foreach (PropertyInfo prop in properties)
             {
+                // An indexer (a collection's Item) has no value to read without an index.
+                if (prop.GetIndexParameters().Length > 0)
+                    continue;
+
                 object propVal = prop.GetValue(value, null);
                 CefV8Value v8Val = ConvertAndSetValue(propVal, accessor);
                 cefObj.SetValue(prop.Name, v8Val, CefV8PropertyAttribute.None);
