@@ -79,7 +79,7 @@ namespace CEFBrowserProcess
             {
                 SingleProcess = false,
                 CachePath = Path.Combine(HelperCommonConfiguration.IxneviaAppDataFolder, "BrowserCache"),
-                MultiThreadedMessageLoop = true,
+                MultiThreadedMessageLoop = false,
                 LogSeverity = CefLogSeverity.Warning,
                 UncaughtExceptionStackSize = 20,
             };
