@@ -144,7 +144,12 @@ namespace CEFBrowserProcess
                 return Assembly.LoadFrom(afi.FullName);
             }
 
-            Debugger.Launch();
+            // Only a debugger already attached stops here; a lookup that fails, such as a satellite
+            // resource assembly's, must not stall the process with a prompt.
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
             return null;
         }
     }
