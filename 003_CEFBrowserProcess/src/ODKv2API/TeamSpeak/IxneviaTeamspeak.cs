@@ -35,7 +35,7 @@ namespace ODKv2API.TeamSpeak
         /// </summary>
         void pokeClient(uint serverId, uint clientId, string message, JSFunctionDescriptor callback);
         void kickClient(uint serverId, uint clientId, string message, bool fromChannel, JSFunctionDescriptor callback);
-        void banClient(uint serverId, uint clientId, string message, bool banTimeInSeconds, JSFunctionDescriptor callback);
+        void banClient(uint serverId, uint clientId, string message, uint banTimeInSeconds, JSFunctionDescriptor callback);
 
         event EventHandler onDisconnectedFromClient;
         event EventHandler onServerStatusChange;

@@ -21,7 +21,7 @@ namespace ODKv2API.TeamSpeak
     {
         int serverId { get; }
         int channelId { get; }
-        int channelName { get; }
+        string channelName { get; }
     }
 
     public interface ChannelDeletedObject
@@ -69,7 +69,7 @@ namespace ODKv2API.TeamSpeak
         int newChannelId { get; }
         string message { get; }
         int executerClientId { get; }
-        int executerClientName { get; }
+        string executerClientName { get; }
     }
 
     public interface ClientInfoParams
@@ -108,7 +108,7 @@ namespace ODKv2API.TeamSpeak
     {
         int serverId { get; }
         bool isAway { get; }
-        bool awayMessage { get; }
+        string awayMessage { get; }
     }
 
     /// <summary>
