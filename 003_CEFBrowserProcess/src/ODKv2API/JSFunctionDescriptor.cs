@@ -223,13 +223,17 @@ namespace ODKv2API
 
         /// <summary>
         /// Replaces the loosely typed config with the settings class matching name. Call after
-        /// deserialization, when config still holds a JObject; if config is any other type the cast
-        /// yields null and the reader has nothing to read.
+        /// deserialization, when config still holds a JObject; if config is any other type, or
+        /// absent, it is left as it is.
         /// </summary>
         public void ParseConfig()
         {
-            // Without a "config" key in the JSON, o is null and the reader is built over null.
+            // Without a "config" key in the JSON, or with one that is no object, o is null.
             Newtonsoft.Json.Linq.JObject o = config as Newtonsoft.Json.Linq.JObject;
+            if (o == null)
+            {
+                return;
+            }
             var reader = new Newtonsoft.Json.Linq.JTokenReader(o);
             var serializer = new JsonSerializer();
             // The switch and the RelatedType attributes on config must list the same encoders; a
