@@ -83,7 +83,7 @@ namespace CEFBrowserProcess
 
         protected override void OnBeforeCommandLineProcessing(string processType, CefCommandLine commandLine)
         {
-            ApplyCefCommandLineParameters(commandLine, m_BrowserProcessHandler.ExtraParameters);
+            ApplyCefCommandLineParameters(commandLine, m_BrowserProcessHandler.ExtraParameters, !String.IsNullOrEmpty(processType));
         }
 
         /// <summary>
