@@ -218,8 +218,9 @@ namespace CEFBrowserProcess
 
                 bool succeeded = m_Frame.Browser.SendProcessMessage(CefProcessId.Browser, msg);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                exception = ex.Message;
             }
 
             return true;
@@ -342,7 +343,8 @@ namespace CEFBrowserProcess
 
                 sb.Append('\"');
 
-                sb.Append(key);
+                string escapedKey = JsonConvert.ToString(key);
+                sb.Append(escapedKey, 1, escapedKey.Length - 2);
 
                 sb.Append("\":");
 
@@ -351,7 +353,7 @@ namespace CEFBrowserProcess
                 sb.Append(',');
             }
 
-            if (keys.Length > 0)
+            if (sb[sb.Length - 1] == ',')
             {
                 sb.Length = sb.Length - 1;
             }
