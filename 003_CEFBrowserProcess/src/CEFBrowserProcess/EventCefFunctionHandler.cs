@@ -33,6 +33,12 @@ namespace CEFBrowserProcess
             returnValue = CefV8Value.CreateUndefined();
             exception = null;
 
+            if (arguments.Length == 0)
+            {
+                exception = "The function requires a listener function.";
+                return true;
+            }
+
             if (name == k_AddEventListenerMethodName)
             {
                 lock (m_CallbacksLockObject)
