@@ -26,14 +26,20 @@ namespace CEFBrowserProcess
         {
             if (Context.Enter())
             {
-                var args = new CefV8Value[list.Count];
-                for (int i = 0; i < list.Count; i++)
+                try
                 {
-                    args[i] = GetAndConvertCefArg(list, i);
-                }
+                    var args = new CefV8Value[list.Count];
+                    for (int i = 0; i < list.Count; i++)
+                    {
+                        args[i] = GetAndConvertCefArg(list, i);
+                    }
 
-                Value.ExecuteFunction(null, args);
-                Context.Exit();
+                    Value.ExecuteFunction(null, args);
+                }
+                finally
+                {
+                    Context.Exit();
+                }
             }
         }
 

@@ -571,16 +571,21 @@ namespace CEFBrowserProcess
             CefV8Context context = frame.V8Context;
             if (context.Enter())
             {
-                GenericCefObjectAccessor accessor = new GenericCefObjectAccessor();
-                callbackObject = CefV8Value.CreateObject(accessor);
+                try
+                {
+                    GenericCefObjectAccessor accessor = new GenericCefObjectAccessor();
+                    callbackObject = CefV8Value.CreateObject(accessor);
 
-                callbackObject.SetValue("status", CefV8Value.CreateString("success"), CefV8PropertyAttribute.ReadOnly);
+                    callbackObject.SetValue("status", CefV8Value.CreateString("success"), CefV8PropertyAttribute.ReadOnly);
 
-                CefV8Value newObject = createNewServiceObject(serviceObjectData, accessor);
+                    CefV8Value newObject = createNewServiceObject(serviceObjectData, accessor);
 
-                callbackObject.SetValue(objectName, newObject, CefV8PropertyAttribute.ReadOnly);
-
-                context.Exit();
+                    callbackObject.SetValue(objectName, newObject, CefV8PropertyAttribute.ReadOnly);
+                }
+                finally
+                {
+                    context.Exit();
+                }
             }
 
             foreach (long frameId in frameIdsList)
@@ -963,18 +968,23 @@ namespace CEFBrowserProcess
 
                 if (context.Enter())
                 {
-                    string path = message.Arguments.GetString(0);
+                    try
+                    {
+                        string path = message.Arguments.GetString(0);
 
-                    CefV8Value propertyValue = CefFunc.GetAndConvertCefArg(message.Arguments, 1);
+                        CefV8Value propertyValue = CefFunc.GetAndConvertCefArg(message.Arguments, 1);
 
-                    CefV8Value parentObject = context.GetGlobal();
+                        CefV8Value parentObject = context.GetGlobal();
 
-                    GenericCefObjectAccessor accessor;
-                    string workVariableName = getWorkObject(path, ref parentObject, out accessor);
+                        GenericCefObjectAccessor accessor;
+                        string workVariableName = getWorkObject(path, ref parentObject, out accessor);
 
-                    parentObject.SetValue(workVariableName, propertyValue, CefV8PropertyAttribute.None);
-
-                    context.Exit();
+                        parentObject.SetValue(workVariableName, propertyValue, CefV8PropertyAttribute.None);
+                    }
+                    finally
+                    {
+                        context.Exit();
+                    }
                 }
             }
             catch (Exception ex)
