@@ -294,7 +294,7 @@ namespace JalneRix
 
             public void getDockVisibilityStatusCallback(long callbackId, bool isVisible)
             {
-                (m_CallbackHandler as ODKv2APILocalHelper).InvokeCallback(callbackId, new r<string, bool>("success", isVisible));
+                (m_CallbackHandler as ODKv2APILocalHelper).InvokeCallback(callbackId, new { status = "success", isVisible = isVisible });
             }
 
             public void getWasDockEverIntroducedCallback(long callbackId, bool wasDockEverIntroduced)
@@ -331,7 +331,7 @@ namespace JalneRix
             public void onDockVisibilityChanged(bool dockVisibility)
             {
                 (m_CallbackHandler as ODKv2APILocalHelper).InvokeEvent("onDockVisibilityChanged",
-                    new s<bool>(dockVisibility));
+                    new { dockVisibility = dockVisibility });
             }
 
             public void onStoreUpdated(string newVersion)
@@ -361,43 +361,43 @@ namespace JalneRix
             public void getCurrentUserSuccessCallback(long callbackId, string username, string passwordHash, string token)
             {
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new t<string, string, string, string>("success", username, passwordHash, token));
+                    new { status = "success", username = username, passwordHash = passwordHash, token = token });
             }
 
             public void getCurrentUserErrorCallback(long callbackId, string errorMsg)
             {
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void loginSuccessCallback(long callbackId, string username, string token)
             {
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new u<string, string, string>("success", username, token));
+                    new { status = "success", username = username, token = token });
             }
 
             public void getLastLoggedInUserIdCallback(long callbackId, string login, string username, string passwordHash, bool autoLogin, bool didSignOut)
             {
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new p<string, string, string, string, bool, bool>("success", login, username, passwordHash, autoLogin, didSignOut));
+                    new { status = "success", email = login, user = username, encryptedPasswordMd5 = passwordHash, autoLogin = autoLogin, userDidSignOut = didSignOut });
             }
 
             public void loginErrorCallback(long callbackId, string username, string errorMsg)
             {
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new v<string, string, string>("error", errorMsg, username));
+                    new { status = "error", error = errorMsg, username = username });
             }
 
             public void logoutSuccessCallback(long callbackId, string username)
             {
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new w<string, string>("success", username));
+                    new { status = "success", username = username });
             }
 
             public void logoutErrorCallback(long callbackId, string username, string errorMsg)
             {
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new v<string, string, string>("error", errorMsg, username));
+                    new { status = "error", error = errorMsg, username = username });
             }
 
             public void onLoginStateChanged(string status, eCSConnectionStatus connectionStatus, string userId, string token)
@@ -405,11 +405,11 @@ namespace JalneRix
                 object o = null;
                 if (string.IsNullOrEmpty(token) || connectionStatus != eCSConnectionStatus.LoggedIn)
                 {
-                    o = new x<string, string, string>(status, connectionStatus.ToString(), userId);
+                    o = new { status = status, connectionStatus = connectionStatus.ToString(), userId = userId };
                 }
                 else
                 {
-                    o = new y<string, string, string, string>(status, connectionStatus.ToString(), userId, token);
+                    o = new { status = status, connectionStatus = connectionStatus.ToString(), userId = userId, token = token };
                 }
 
                 (m_CallbackHandler.login as ODKv2APILocalHelper).InvokeEvent("onLoginStateChanged", o);
@@ -436,31 +436,31 @@ namespace JalneRix
             public void getGiveawayInfoErrorCallback(long callbackId, string errorMsg)
             {
                 (m_CallbackHandler.giveaways as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void claimGiveawayKeySuccessCallback(long callbackId, GiveawayKeyData keyData)
             {
                 (m_CallbackHandler.giveaways as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new z<string, GiveawayKeyData>("success", keyData));
+                    new { status = "success", keyData = keyData });
             }
 
             public void claimGiveawayKeyErrorCallback(long callbackId, string errorMsg)
             {
                 (m_CallbackHandler.giveaways as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void executeActionSuccessCallback(long callbackId)
             {
                 (m_CallbackHandler.giveaways as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new aa<string>("success"));
+                    new { status = "success" });
             }
 
             public void executeActionErrorCallback(long callbackId, string errorMsg)
             {
                 (m_CallbackHandler.giveaways as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void onGiveawayAchieved()
@@ -475,56 +475,56 @@ namespace JalneRix
             public void getMyGamesSuccessCallback(long callbackId, InstalledGameData[] games)
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new ab<string, InstalledGameData[]>("success", games));
+                    new { status = "success", games = games });
             }
 
             public void getMyGamesErrorCallback(long callbackId, string errorMsg)
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void scanForGamesCompleteCallback(long callbackId)
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new aa<string>("success"));
+                    new { status = "success" });
             }
 
             public void scanForGamesErrorCallback(long callbackId, string errorMsg)
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void scanForGamesProgressCallback(long callbackId, double percentage)
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeRecurringCallback(callbackId,
-                    new ac<string, double>("success", percentage));
+                    new { status = "success", percentage = percentage });
             }
 
             public void launchGameCallback(long callbackId)
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new aa<string>("success"));
+                    new { status = "success" });
             }
 
             public void getCurrentlyPlayedGameCallback(long callbackId, InstalledGameData gameData)
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new ad<string, InstalledGameData>("success", gameData));
+                    new { status = "success", gameData = gameData });
             }
 
             public void onGameAddedOrUpdated()
             {
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeEvent("onGameAddedOrUpdated",
-                    new aa<string>("success"));
+                    new { status = "success" });
             }
 
             public void onRunningGameDataUpdated(RunningGameData runningGameData)
             {
                 Globals.RunningGameData = runningGameData;
                 (m_CallbackHandler.games as ODKv2APILocalHelper).InvokeEvent("onRunningGameDataUpdated",
-                    new ae<string, RunningGameData>("success", runningGameData));
+                    new { status = "success", runningGameData = runningGameData });
             }
 
             public void setScannedGamesDetected(bool anyScannedGamesDetected)
@@ -540,50 +540,50 @@ namespace JalneRix
             {
                 s_Logger.LogVerbose("getPendingFriendshipRequestsCountSuccessCallback - callback id: {0}", callbackId);
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new af<string, int>("success", count));
+                    new { status = "success", count = count });
             }
 
             public void getPendingFriendshipRequestsCountErrorCallback(long callbackId, string errorMsg)
             {
                 s_Logger.LogVerbose("getPendingFriendshipRequestsCountErrorCallback - callback id: {0}", callbackId);
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void getInterestingFriendsCountCallback(long callbackId, int count)
             {
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new ag<int>(count));
+                    new { count = count });
             }
 
             public void onNewFriendshipRequest(string userDisplayName, string userId)
             {
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeEvent("onNewFriendshipRequest",
-                    new ah<string, string>(userDisplayName, userId));
+                    new { userDisplayName = userDisplayName, userId = userId });
             }
 
             public void onFriendStatusChanged(string userDisplayName, string userId, eOnlineStatus onlineStatus)
             {
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeEvent("onFriendStatusChanged",
-                    new ai<string, string, string>(userDisplayName, userId, onlineStatus.ToString()));
+                    new { userDisplayName = userDisplayName, userId = userId, onlineStatus = onlineStatus.ToString() });
             }
             
             public void onFriendStartedSomethingInteresting(string action, string gameName, string userDisplayName, string userId)
             {
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeEvent("onFriendStartedSomethingInteresting",
-                    new aj<string, string, string, string>(action, gameName, userDisplayName, userId));
+                    new { action = action, gameName = gameName, userDisplayName = userDisplayName, userId = userId });
             }
 
             public void onInterestingFriendsCountChanged(string action, int count)
             {
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeEvent("onInterestingFriendsCountChanged",
-                    new ak<string, int>(action, count));
+                    new { action = action, count = count });
             }
 
             public void onPendingFriendshipRequestsCountChanged(int count)
             {
                 (m_CallbackHandler.friends as ODKv2APILocalHelper).InvokeEvent("onPendingFriendshipRequestsCountChanged",
-                    new ag<int>(count));
+                    new { count = count });
             }
 
             #endregion IStoreFriendsCallbackAPI
@@ -593,31 +593,31 @@ namespace JalneRix
             public void getUnreadMessagesCountSuccessCallback(long callbackId, int count)
             {
                 (m_CallbackHandler.chat as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new af<string, int>("success", count));
+                    new { status = "success", count = count });
             }
 
             public void getUnreadMessagesCountErrorCallback(long callbackId, string errorMsg)
             {
                 (m_CallbackHandler.chat as ODKv2APILocalHelper).InvokeCallback(callbackId,
-                    new h<string, string>("error", errorMsg));
+                    new { status = "error", error = errorMsg });
             }
 
             public void onUnreadMessagesCountChanged(int count)
             {
                 (m_CallbackHandler.chat as ODKv2APILocalHelper).InvokeEvent("onUnreadMessagesCountChanged",
-                    new ag<int>(count));
+                    new { count = count });
             }
 
             public void onNewMessageArrived(string text, DateTime time, string userDisplayName, string userId, string serviceName)
             {
                 (m_CallbackHandler.chat as ODKv2APILocalHelper).InvokeEvent("onNewMessageArrived",
-                    new al<string, DateTime, string, string, string>(text, time, userDisplayName, userId, serviceName));
+                    new { text = text, time = time, userDisplayName = userDisplayName, userId = userId, serviceName = serviceName });
             }
 
             public void onChatConnectionStateChanged(eCSConnectionStatus connectionStatus)
             {
                 (m_CallbackHandler.chat as ODKv2APILocalHelper).InvokeEvent("onChatConnectionStateChanged",
-                    new am<string>(connectionStatus.ToString()));
+                    new { connectionStatus = connectionStatus.ToString() });
             }
 
             #endregion IStoreChatCallbackAPI
@@ -627,38 +627,38 @@ namespace JalneRix
             public void getAppStatusCallback(long callbackId, eInstallState installState)
             {
                 InvokeCallbackInternal(callbackId,
-                    new an<string, string>("success", installState.ToString()));
+                    new { status = "success", installState = installState.ToString() });
             }
 
             public void onActionSuccessfulCallback(long callbackId)
             {
                 InvokeCallbackInternal(callbackId,
-                    new aa<string>("success"));
+                    new { status = "success" });
             }
 
             public void onActionFailureCallback(long callbackId, string errorMsg, string errorCode)
             {
                 InvokeCallbackInternal(callbackId,
-                    new ao<string, string, string>("error", errorMsg, errorCode));
+                    new { status = "error", error = errorMsg, errorCode = errorCode });
             }
 
             public void redeemAppCodeSuccessCallback(long callbackId, RedeemAppResult result)
             {
                 InvokeCallbackInternal(callbackId,
-                    new ap<string, string, string, string>("success", result.AuthorizationKey,
-                        result.AppID, result.AppName));
+                    new { status = "success", authorizationKey = result.AuthorizationKey,
+                        appId = result.AppID, appName = result.AppName });
             }
 
             public void redeemAppCodeErrorCallback(long callbackId, RedeemAppResult result)
             {
                 InvokeCallbackInternal(callbackId,
-                    new h<string, string>("error", result.Status.ToString()));
+                    new { status = "error", error = result.Status.ToString() });
             }
 
             public void onAppInstallationProgressChanged(string uid, int progress)
             {
                 InvokeEventInternal("onAppInstallationProgressChanged",
-                    new aq<string, int>(uid, progress));
+                    new { uid = uid, progress = progress });
             }
 
             public void onAppLaunched(LocalAppData appData)
@@ -682,7 +682,7 @@ namespace JalneRix
                 if (!string.IsNullOrEmpty(eventName))
                 {
                     InvokeEventInternal(eventName,
-                        new ar<string>(appData.UID), heirarchyOverride);
+                        new { uid = appData.UID }, heirarchyOverride);
                 }
             }
 
@@ -706,7 +706,7 @@ namespace JalneRix
                 if (!string.IsNullOrEmpty(eventName))
                 {
                     InvokeEventInternal(eventName,
-                        new ar<string>(appData.UID), heirarchyOverride);
+                        new { uid = appData.UID }, heirarchyOverride);
                 }
             }
 
@@ -714,18 +714,18 @@ namespace JalneRix
             {
                 AppsManager.Instance.NotifyAppRemovedFromDock(appData.UID);
                 InvokeCallbackInternal(callbackId,
-                    new ar<string>(appData.UID));
+                    new { uid = appData.UID });
                 InvokeEventInternal("onAppRemovedFromDock",
-                    new ar<string>(appData.UID));
+                    new { uid = appData.UID });
             }
 
             public void onAppAddedToDock(long callbackId, LocalAppData appData)
             {
                 AppsManager.Instance.NotifyAppAddedToDock(appData.UID);
                 InvokeCallbackInternal(callbackId,
-                    new ar<string>(appData.UID));
+                    new { uid = appData.UID });
                 InvokeEventInternal("onAppAddedToDock",
-                    new ar<string>(appData.UID));
+                    new { uid = appData.UID });
             }
 
             public void getLocalAppsSuccessCallback(long callbackId, LocalAppData[] localApps, AppType i_AppType)
@@ -736,12 +736,12 @@ namespace JalneRix
                     if (i_AppType == AppType.AppWebSite)
                     {
                         InvokeCallbackInternal(callbackId,
-                            new n<string, LocalAppData[]>("success", AppsManager.Instance.GetLocalAppsData()));
+                            new { status = "success", apps = AppsManager.Instance.GetLocalAppsData() });
                     }
                     else if (i_AppType == AppType.Skin)
                     {
                         InvokeCallbackInternal(callbackId,
-                             new o<string, LocalAppData[]>("success", AppsManager.Instance.GetLocalSkinsData()));
+                             new { status = "success", skins = AppsManager.Instance.GetLocalSkinsData() });
                     }
                 }
             }
@@ -768,7 +768,7 @@ namespace JalneRix
                 if (!string.IsNullOrEmpty(eventName))
                 {
                     InvokeEventInternal(eventName,
-                        new ar<string>(appData.UID), heirarchyOverride);
+                        new { uid = appData.UID }, heirarchyOverride);
                 }
             }
 
@@ -794,7 +794,7 @@ namespace JalneRix
                 if (!string.IsNullOrEmpty(eventName))
                 {
                     InvokeEventInternal(eventName,
-                        new ar<string>(appData.UID), heirarchyOverride);
+                        new { uid = appData.UID }, heirarchyOverride);
                 }
             }
 
