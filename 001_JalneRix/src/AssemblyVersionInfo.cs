@@ -1,4 +1,5 @@
 using System.Reflection;
+using TalneLia;
 
 
 #region Assembly AssemblyTitle
@@ -21,7 +22,7 @@ using System.Reflection;
 #endregion
 
 #region Assembly Version
-[assembly: AssemblyVersion("0.85.199.0")] 
+[assembly: AssemblyVersion(VersionNumber.VERSION_NUMBER)] 
 #endregion
 
 // Debugging Information

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using ODKv2API;
 using IxneVia.BL.Interfaces.ODKv2;
+using TalneLia;
 
 namespace JalneRix
 {
@@ -19,7 +20,7 @@ namespace JalneRix
         IStoreLoginAPI login { get; }
         IIxneviaLog log { get; }
 
-        [DefaultValue("0.85.199.0")]
+        [DefaultValue(VersionNumber.VERSION_NUMBER)]
         string version { get; }
         string opener { get; }
         string launchedWithServerTesting { get; }

@@ -1,6 +1,7 @@
 using System;
 using IxneVia.Client.CommonUtils.Logging;
 using IxneVia.BL.Interfaces.Web;
+using TalneLia;
 
 namespace JalneRix
 {
@@ -8,7 +9,7 @@ namespace JalneRix
   {
     private const string STORE_LOG_PRFIX = "[APPSTORE]: ";
     private const string CRASH_APP_NAME = "AppStore";
-    private const string VERSION = "0.85.199.0";
+    private const string VERSION = VersionNumber.VERSION_NUMBER;
 
     public StoreLogAPI(IBrowserView i_Browser)
       : base(i_Browser)

@@ -4,6 +4,7 @@ using System.Xml;
 using IxneVia.Client.CommonUtils;
 using IxneVia.Client.CommonUtils.Logging;
 using System.IO;
+using TalneLia;
 
 namespace JalneRix
 {
@@ -48,7 +49,7 @@ namespace JalneRix
         s_Logger.LogError("Attempting to delete it...");
         // If deleting also fails, that exception leaves Load and reaches the caller.
         File.Delete(filePath);
-        IxneVia.Client.CommonUtils.Logging.CrashExceptionsHandler.SaveException(ex, "Store", "0.85.199.0");
+        IxneVia.Client.CommonUtils.Logging.CrashExceptionsHandler.SaveException(ex, "Store", VersionNumber.VERSION_NUMBER);
       }
     }
 

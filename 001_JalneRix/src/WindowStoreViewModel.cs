@@ -11,6 +11,7 @@ using System.Windows;
 using IxneVia.Client.CommonUtils;
 using System.IO;
 using IxneVia.Client.CommonUtils.Logging;
+using TalneLia;
 
 namespace JalneRix
 {
@@ -267,7 +268,7 @@ namespace JalneRix
                 // which matches the version default in IStoreAPI; a missing or malformed version
                 // string skips that candidate.
                 Version minimumVersion;
-                if (Version.TryParse(pair.Value.Metadata.MinimumIxneviaVersion, out minimumVersion) && minimumVersion <= new Version("0.85.199.0"))
+                if (Version.TryParse(pair.Value.Metadata.MinimumIxneviaVersion, out minimumVersion) && minimumVersion <= new Version(VersionNumber.VERSION_NUMBER))
                 {
                     compatibleVersions.Add(pair.Key, pair.Value);
                 }

@@ -15,6 +15,7 @@ using JalneRix.Properties;
 using IxneVia.Client.CommonUtils;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using TalneLia;
 
 namespace JalneRix.Web
 {
@@ -83,7 +84,7 @@ namespace JalneRix.Web
         s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 a: " + uri.Host);
         s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 b: " + path2);
 
-        IxneVia.Client.CommonUtils.Logging.CrashExceptionsHandler.SaveException(e, "StoreCef", "0.85.199.0");
+        IxneVia.Client.CommonUtils.Logging.CrashExceptionsHandler.SaveException(e, "StoreCef", VersionNumber.VERSION_NUMBER);
         return false;
       }
       if (File.Exists(path))
@@ -113,7 +114,7 @@ namespace JalneRix.Web
         catch (Exception ex)
         {
           s_Logger.LogError("Couldn't create file stream for file " + path + ": " + ex);
-          IxneVia.Client.CommonUtils.Logging.CrashExceptionsHandler.SaveException(ex, "StoreCef", "0.85.199.0");
+          IxneVia.Client.CommonUtils.Logging.CrashExceptionsHandler.SaveException(ex, "StoreCef", VersionNumber.VERSION_NUMBER);
           return false;
         }
 
