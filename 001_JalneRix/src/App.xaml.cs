@@ -363,7 +363,7 @@ namespace JalneRix
 			s_Logger.LogInfo("initializing command line arguments: " + args);
 
 			string storeLaunchArguments = string.Empty;
-			string foregroundArgument = null;
+			string pendingFlag = null;
 			// Stays 0 when -ARR is absent or its value doesn't parse.
 			int autoRestoreRestarts = 0;
 			StringComparer comparer = StringComparer.OrdinalIgnoreCase;
@@ -371,23 +371,23 @@ namespace JalneRix
 			for (int intArg = 0; intArg < i_Args.Length; ++intArg)
 			{
 				string arg = i_Args[intArg];
-				if (null != foregroundArgument)
+				if (null != pendingFlag)
 				{
-					if (foregroundArgument == "-ORIGIN")
+					if (pendingFlag == "-ORIGIN")
 						Globals.LaunchOrigin = arg;
-					else if (foregroundArgument == "-ARR")
+					else if (pendingFlag == "-ARR")
 						int.TryParse(arg, out autoRestoreRestarts);
-					else if (foregroundArgument == "-SECTION")
+					else if (pendingFlag == "-SECTION")
 						Globals.StartSection = arg;
-					else if (foregroundArgument == "-CATEGORY")
+					else if (pendingFlag == "-CATEGORY")
 						Globals.StartCategory = arg;
-					else if (foregroundArgument == "-SERVERTESTING")
+					else if (pendingFlag == "-SERVERTESTING")
 					{
 						Globals.LaunchedWithServerTesting = arg;
 						// Also forwarded to the dock through ClientArguments.
 						storeLaunchArguments += " -servertesting " + arg + " ";
 					}
-					foregroundArgument = null;
+					pendingFlag = null;
 					continue;
 				}
 
@@ -410,22 +410,22 @@ namespace JalneRix
 				}
 				if (comparer.Equals(arg, "-ARR"))
 				{
-					foregroundArgument = "-ARR";
+					pendingFlag = "-ARR";
 					continue;
 				}
 				if (comparer.Equals(arg, "-ORIGIN"))
 				{
-					foregroundArgument = "-ORIGIN";
+					pendingFlag = "-ORIGIN";
 					continue;
 				}
 				if (comparer.Equals(arg, "-SECTION"))
 				{
-					foregroundArgument = "-SECTION";
+					pendingFlag = "-SECTION";
 					continue;
 				}
 				if (comparer.Equals(arg, "-CATEGORY"))
 				{
-					foregroundArgument = "-CATEGORY";
+					pendingFlag = "-CATEGORY";
 					continue;
 				}
 				if (comparer.Equals(arg, "-NO-DOCK"))
@@ -440,7 +440,7 @@ namespace JalneRix
 				}
 				if (comparer.Equals(arg, "-SERVERTESTING"))
 				{
-					foregroundArgument = "-SERVERTESTING";
+					pendingFlag = "-SERVERTESTING";
 					continue;
 				}
 				if (comparer.Equals(arg, "-DISABLEWATCHDOG"))
@@ -638,10 +638,10 @@ namespace JalneRix
 
 					if (File.Exists(pathToLauncher))
 					{
-						var au = FileVersionInfo.GetVersionInfo(pathToLauncher);
+						var launcherVersion = FileVersionInfo.GetVersionInfo(pathToLauncher);
 						// Dock and store versions must match exactly; on a mismatch the store
 						// restarts into the dock's version folder and false is returned.
-						if (au.ProductVersion == VersionNumber.VERSION_NUMBER)
+						if (launcherVersion.ProductVersion == VersionNumber.VERSION_NUMBER)
 						{
 							Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Globals.k_IxneviaAppFilename));
 							bool bAlreadyRunning = processes != null && processes.Length > 0;

@@ -55,7 +55,7 @@ namespace JalneRix
                     object[] args = null;
                     if (msg.Args != null)
                     {
-                        args = ((object[]) msg.Args).ToArray();
+                        args = msg.Args.ToArray();
                     }
 
                     s_Callback.GetType().GetMethod(msg.MethodName.Trim()).Invoke(s_Callback, args);
@@ -71,7 +71,7 @@ namespace JalneRix
         public DockStoreApiClient(IStoreAPI i_CallbackHandler)
             : base(Consts.k_IxneviaPipeName)
         {
-            s_DockAPI = InvokingProxy.Wrap<DockStoreApi>(new DockStoreApi(), (INamedPipe)this);
+            s_DockAPI = InvokingProxy.Wrap<DockStoreApi>(new DockStoreApi(), this);
             s_Callback = new CallbackHandler(i_CallbackHandler);
         }
 

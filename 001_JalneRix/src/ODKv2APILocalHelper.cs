@@ -126,7 +126,7 @@ namespace JalneRix
             // This is true only when no process with that name exists. On launch failure the state
             // is forced to Disconnected and an error with a retry option is shown, and false is
             // still returned.
-            if (instances.Length + instances.Length == 0)
+            if (instances.Length == 0)
             {
                 bool dockLaunched = App.LaunchIxneviaDock(false);
 

@@ -178,7 +178,7 @@ namespace JalneRix
       if (ConfigParametersJson != null)
       {
         XmlElement configParamsElem = xmlDoc.CreateElement("ConfigParametersJson");
-        configParamsElem.InnerText = ConfigParametersJson.ToString();
+        configParamsElem.InnerText = ConfigParametersJson;
         root.AppendChild(configParamsElem);
       }
     }
@@ -209,8 +209,7 @@ namespace JalneRix
     {
       get
       {
-        string storeSettingsFilePath = Path.Combine(StoreSettingsFolder, "Settings.xml");
-        return storeSettingsFilePath;
+        return Path.Combine(StoreSettingsFolder, "Settings.xml");
       }
     }
 

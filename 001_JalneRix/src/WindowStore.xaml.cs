@@ -558,7 +558,7 @@ namespace JalneRix
             // code. This makes Windows run its native resize loop for the chosen edge, just as on
             // a standard frame.
             Kernel32Wrapper.ReleaseCapture();
-            Kernel32Wrapper.PostMessage(hWnd, (uint)WindowMessages.NonClientLButton, (IntPtr)handle, (uint)0);
+            Kernel32Wrapper.PostMessage(hWnd, (uint)WindowMessages.NonClientLButton, (IntPtr)handle, 0);
         }
 
         // IBrowserView methods

@@ -65,11 +65,11 @@ namespace JalneRix.Web
       string path = null;
       // Drops the leading slash of the path; the host becomes the first folder under the store
       // version path.
-      string path2 = uri.LocalPath.Substring(1).Replace('/', System.IO.Path.DirectorySeparatorChar);
+      string relativePath = uri.LocalPath.Substring(1).Replace('/', System.IO.Path.DirectorySeparatorChar);
 
       try
       {
-        path = System.IO.Path.Combine(WindowStoreViewModel.Instance.StoreVersionPath, uri.Host + System.IO.Path.DirectorySeparatorChar + path2);
+        path = System.IO.Path.Combine(WindowStoreViewModel.Instance.StoreVersionPath, uri.Host + System.IO.Path.DirectorySeparatorChar + relativePath);
         // Rejects paths that resolve outside the store folder, such as ones built with "..".
         if (!IsInsideFolder(WindowStoreViewModel.Instance.StoreVersionPath, path))
         {
@@ -82,7 +82,7 @@ namespace JalneRix.Web
         s_Logger.LogError(String.Format("Error while trying to handle store file resource url for url: {0}. {1}", uri, e));
         s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path1: " + WindowStoreViewModel.Instance.StoreVersionPath);
         s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 a: " + uri.Host);
-        s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 b: " + path2);
+        s_Logger.LogError("handleFileResourceUrl - IN EXCEPTION - path2 b: " + relativePath);
 
         IxneVia.Client.CommonUtils.Logging.CrashExceptionsHandler.SaveException(e, "StoreCef", VersionNumber.VERSION_NUMBER);
         return false;
