@@ -238,16 +238,16 @@ namespace CEFBrowserView
 			// so three rows.
 			for (int y = 0; y < ret.Height; y += TILE_SIZE, ++i)
 			{
-				List<Image> i_BrowserPage;
+				List<Image> i_BrowserPageLine;
 				
 				if (_browserPageImages.Count <= i)
 				{
-					i_BrowserPage = new List<Image>(32);
-					_browserPageImages.Add(i_BrowserPage);
+					i_BrowserPageLine = new List<Image>(32);
+					_browserPageImages.Add(i_BrowserPageLine);
 				}
 				else
 				{
-					i_BrowserPage = _browserPageImages[i];
+					i_BrowserPageLine = _browserPageImages[i];
 				}
 				
 				int j = 0;
@@ -255,7 +255,7 @@ namespace CEFBrowserView
 				{
 					Image i_Img;
 					
-					if (i_BrowserPage.Count <= j)
+					if (i_BrowserPageLine.Count <= j)
 					{
 						i_Img = new Image();
 						if (UseTransparency)
@@ -267,11 +267,11 @@ namespace CEFBrowserView
 							i_Img.Source = new WriteableBitmap(TILE_SIZE, TILE_SIZE, 96, 96, PixelFormats.Bgr32, null);
 						}
 						Children.Add(i_Img);
-						i_BrowserPage.Add(i_Img);
+						i_BrowserPageLine.Add(i_Img);
 					}
 					else
 					{
-						i_Img = i_BrowserPage[j];
+						i_Img = i_BrowserPageLine[j];
 					}
 
 					i_Img.Arrange(new Rect(x, y, TILE_SIZE, TILE_SIZE));
@@ -282,25 +282,25 @@ namespace CEFBrowserView
 				}
 				
 				//adjust size according to new arrangement
-				while (i_BrowserPage.Count > j)
+				while (i_BrowserPageLine.Count > j)
 				{
-					Image i_Img = i_BrowserPage[i_BrowserPage.Count - 1];
+					Image i_Img = i_BrowserPageLine[i_BrowserPageLine.Count - 1];
 					Children.Remove(i_Img);
-					i_BrowserPage.RemoveAt(i_BrowserPage.Count - 1);
+					i_BrowserPageLine.RemoveAt(i_BrowserPageLine.Count - 1);
 				}
 			}
 			
 			//adjust size according to new arrangement
 			while (_browserPageImages.Count > i)
 			{
-				List<Image> i_BrowserPage = _browserPageImages[_browserPageImages.Count - 1];
+				List<Image> i_BrowserPageLine = _browserPageImages[_browserPageImages.Count - 1];
 				
-				foreach(Image i_Img in i_BrowserPage)
+				foreach(Image i_Img in i_BrowserPageLine)
 				{
 					Children.Remove(i_Img);
 				}
 				
-				i_BrowserPage.Clear();
+				i_BrowserPageLine.Clear();
 				_browserPageImages.RemoveAt(_browserPageImages.Count - 1);
 			}
 			
@@ -803,7 +803,7 @@ namespace CEFBrowserView
 							(Action)(() => {
 								try
 								{									
-									System.Windows.Point ptView = new System.Windows.Point((double) viewX, (double) viewY);
+									System.Windows.Point ptView = new System.Windows.Point(viewX, viewY);
 									ptScreen = this.PointToScreen(ptView);
 								}
 								catch(Exception)
@@ -930,7 +930,7 @@ namespace CEFBrowserView
 				return;
 			}
 
-			HashSet<Image> resizedBrowserImages	= new HashSet<Image>();
+			HashSet<Image> dirtyBrowserImages	= new HashSet<Image>();
 
 			//mark browser that need to be updated
 			//browser images are a list of lists. each list represents a single horizontal line. that way scanning should be fastest
@@ -951,7 +951,7 @@ namespace CEFBrowserView
 						&& dirtyXFix >= -dirtyRect.Width
 						&& dirtyYFix >= -dirtyRect.Height)
 						{
-							resizedBrowserImages.Add(uiBrowserPage);
+							dirtyBrowserImages.Add(uiBrowserPage);
 							// One overlapping rect is enough; the set also stops a tile being
 							// redrawn twice.
 							break;
@@ -961,7 +961,7 @@ namespace CEFBrowserView
 			}
 			
 			//update the browser images effected
-			foreach(Image uiBrowserPage in resizedBrowserImages)
+			foreach(Image uiBrowserPage in dirtyBrowserImages)
 			{
 				DoRenderBrowser(uiBrowserPage, browserWidth, browserHeight, sourceBuffer);
 			}
