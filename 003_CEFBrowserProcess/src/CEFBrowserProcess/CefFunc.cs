@@ -150,9 +150,7 @@ namespace CEFBrowserProcess
 
             JObject jsObj = (JObject)JsonConvert.DeserializeObject(strVal);
 
-            var v8Value = createCefObjectFromJavascriptObject(jsObj, accessor);
-
-            return v8Value;
+            return createCefObjectFromJavascriptObject(jsObj, accessor);
         }
 
         private static CefV8Value createCefObjectFromJavascriptObject(JObject jsObj, CefV8Accessor accessor)

@@ -18,11 +18,11 @@ namespace CEFBrowserProcess
         
         internal static void fillEventObject(CefV8Value eventObj, EventCefFunctionHandler handler)
         {
-            CefV8Value cefMethod = CefV8Value.CreateFunction(k_AddEventListenerMethodName, handler);
-            CefV8Value funcToExecuteOnParent = CefV8Value.CreateFunction(k_RemoveEventListenerMethodName, handler);
+            CefV8Value addListenerFunction = CefV8Value.CreateFunction(k_AddEventListenerMethodName, handler);
+            CefV8Value removeListenerFunction = CefV8Value.CreateFunction(k_RemoveEventListenerMethodName, handler);
 
-            eventObj.SetValue(k_AddEventListenerMethodName, cefMethod, CefV8PropertyAttribute.None);
-            eventObj.SetValue(k_RemoveEventListenerMethodName, funcToExecuteOnParent, CefV8PropertyAttribute.None);
+            eventObj.SetValue(k_AddEventListenerMethodName, addListenerFunction, CefV8PropertyAttribute.None);
+            eventObj.SetValue(k_RemoveEventListenerMethodName, removeListenerFunction, CefV8PropertyAttribute.None);
         }
         
         private List<CefFunc> m_Callbacks = new List<CefFunc>();

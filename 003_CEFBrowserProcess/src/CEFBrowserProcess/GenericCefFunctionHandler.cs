@@ -216,7 +216,7 @@ namespace CEFBrowserProcess
 
                 msg.Arguments.SetList(2, list);
 
-                bool succeeded = m_Frame.Browser.SendProcessMessage(CefProcessId.Browser, msg);
+                m_Frame.Browser.SendProcessMessage(CefProcessId.Browser, msg);
             }
             catch (Exception ex)
             {
@@ -288,9 +288,7 @@ namespace CEFBrowserProcess
         {
             string typeName = GetTypeName(paramType);
 
-            var error = string.Format("Wrong parameter type in position {0}. Should be {1}.", i + 1, typeName);
-
-            return error;
+            return string.Format("Wrong parameter type in position {0}. Should be {1}.", i + 1, typeName);
         }
 
         public static string GetTypeName(Type t, bool freeText = true)

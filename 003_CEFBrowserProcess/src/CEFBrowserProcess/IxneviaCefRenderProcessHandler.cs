@@ -15,6 +15,7 @@ using Xilium.CefGlue;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using TalneLia;
 
 namespace CEFBrowserProcess
 {
@@ -148,7 +149,7 @@ namespace CEFBrowserProcess
                     }
                     report.Append(" } }");
 
-                    CrashExceptionsHandler.SaveException(new Exception(report.ToString()), "CefRender", "0.85.199.0", null, null, null, "", null);
+                    CrashExceptionsHandler.SaveException(new Exception(report.ToString()), "CefRender", VersionNumber.VERSION_NUMBER, null, null, null, "", null);
                 }
                 catch
                 {
@@ -429,8 +430,6 @@ namespace CEFBrowserProcess
         {
             CefV8Value eventObject = getOrCreateObject(eventPath, context, permissions, CefV8PropertyAttribute.ReadOnly | CefV8PropertyAttribute.DontDelete);
 
-            CefBrowser browser = context.GetBrowser();
-
             EventCefFunctionHandler eventFunctionHandler;
 
             Handlers handlers;
@@ -561,8 +560,6 @@ namespace CEFBrowserProcess
             ServiceObjectData serviceObjectData = JsonConvert.DeserializeObject<ServiceObjectData>(serviceObjectJSON);
 
 
-            string callBackID = message.Arguments.GetString(0);
-
             HashSet<long> frameIdsList = getBrowserFrames(browser);
 
             CefV8Value callbackObject = null;
@@ -692,13 +689,13 @@ namespace CEFBrowserProcess
         {
             if (message.Arguments.Count == 1 && message.Arguments.GetValueType(0) == CefValueType.Int)
             {
-                long browserId = message.Arguments.GetInt(0);
-                CefFrame frame = browser.GetFrame(browserId);
+                long frameId = message.Arguments.GetInt(0);
+                CefFrame frame = browser.GetFrame(frameId);
 
                 if (frame != null)
                 {
-                    CheckForFlashVisitor faviconVisitor = new CheckForFlashVisitor(browser);
-                    frame.VisitDom(faviconVisitor);
+                    CheckForFlashVisitor flashVisitor = new CheckForFlashVisitor(browser);
+                    frame.VisitDom(flashVisitor);
                 }
             }
 
@@ -1147,16 +1144,16 @@ namespace CEFBrowserProcess
         private void ExecuteJavascript(CefBrowser browser, CefProcessMessage message)
         {
             string javascriptBlock = message.Arguments.GetString(0);
-            string objectName = message.Arguments.GetString(1);
+            string frameName = message.Arguments.GetString(1);
 
             CefFrame frame;
-            if (objectName == null)
+            if (frameName == null)
             {
                 frame = browser.GetMainFrame();
             }
             else
             {
-                frame = browser.GetFrame(objectName);
+                frame = browser.GetFrame(frameName);
             }
             frame.ExecuteJavaScript(javascriptBlock, null, 0);
         }

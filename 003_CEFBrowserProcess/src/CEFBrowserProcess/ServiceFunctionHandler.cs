@@ -90,8 +90,7 @@ namespace CEFBrowserProcess
                     }
 
                     var cefFunc = new CefFunc(CefV8Context.GetCurrentContext(), curArg, name);
-                    var convertedFunc = Delegate.CreateDelegate(targetParamType, cefFunc, "Execute");
-                    convertedArg = convertedFunc;
+                    convertedArg = Delegate.CreateDelegate(targetParamType, cefFunc, "Execute");
                 
                 }
                 else

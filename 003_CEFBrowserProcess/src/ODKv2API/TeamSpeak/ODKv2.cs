@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using IxneVia.BL.Interfaces.Enums;
 using IxneVia.BL.Interfaces.ODKv2;
+using TalneLia;
 
 namespace ODKv2API.TeamSpeak
 {
@@ -105,7 +106,7 @@ namespace ODKv2API
         /// <summary>
         /// The version exists only as attribute metadata on this interface.
         /// </summary>
-        [DefaultValue("0.85.199.0")]
+        [DefaultValue(VersionNumber.VERSION_NUMBER)]
         string version { get; }
     }
 
