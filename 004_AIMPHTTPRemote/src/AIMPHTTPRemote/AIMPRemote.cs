@@ -50,16 +50,15 @@ namespace AIMPHttpRemote
         /// </summary>
         private string GetRespons(string action)
         {
-            string respons = string.Empty;
             string urlString = "http://" + m_AIMPHost + ":"
                 + m_Port + "/?action=" + action;
             // Errors from GetResponse are not caught here; pollAIMPStatus catches them and
             // disconnects.
-            var request = (HttpWebRequest)WebRequest.Create(urlString); var response = (HttpWebResponse)request.GetResponse();
+            var request = (HttpWebRequest)WebRequest.Create(urlString);
+            var response = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(response.GetResponseStream()))
             {
-                respons = streamReader.ReadToEnd();
-                return respons;
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -71,18 +70,17 @@ namespace AIMPHttpRemote
         {
             // Commands are dropped silently unless connected, so calls made before Connect or
             // after a failure do nothing.
-            if (m_Client != null && AIMPConnectionState == AIMPHttpRemote.eAIMPConnectionState.Connected)
+            if (m_Client != null && AIMPConnectionState == eAIMPConnectionState.Connected)
             {
                 try
                 {
-                    string respons = string.Empty;
                     string urlString = "http://" + m_AIMPHost + ":"
                         + m_Port + "/?action=" + command;
                     var request = (HttpWebRequest)WebRequest.Create(urlString);
                     var response = (HttpWebResponse)request.GetResponse();
                     using (var streamReader = new StreamReader(response.GetResponseStream()))
                     {
-                        respons = streamReader.ReadToEnd();
+                        streamReader.ReadToEnd();
                     }
                 }
                 catch (Exception)
