@@ -41,58 +41,58 @@ namespace LorriFen
         /// Each callback checks for null before invoking. An event the sink was not created for
         /// then returns at once, without error, when the source raises it.
         /// </summary>
-        public void OnConnectedToClient(bool _p1, ulong _p2, string _p3)
+        public void OnConnectedToClient(bool connected, ulong currentServerId, string nickname)
         {
             if (m_OnConnectedToClientDelegate != null)
-                m_OnConnectedToClientDelegate(_p1, _p2, _p3);
+                m_OnConnectedToClientDelegate(connected, currentServerId, nickname);
         }
 
-        public void OnServerDisconnected(ulong _p1)
+        public void OnServerDisconnected(ulong serverId)
         {
             if (m_OnServerDisconnectedDelegate != null)
-                m_OnServerDisconnectedDelegate(_p1);
+                m_OnServerDisconnectedDelegate(serverId);
         }
 
-        public void OnServerConnected(TSServerInfo _p1)
+        public void OnServerConnected(TSServerInfo server)
         {
             if (m_OnServerConnectedDelegate != null)
-                m_OnServerConnectedDelegate(_p1);
+                m_OnServerConnectedDelegate(server);
         }
 
-        public void OnClientMoveEvent(ulong _p1, ulong _p2, ulong _p3, ulong _p4, string _p5, string _p6)
+        public void OnClientMoveEvent(ulong serverId, ulong clientId, ulong oldChannelId, ulong newChannelId, string nickname, string moveMessage)
         {
             if (m_OnClientMoveEventDelegate != null)
-                m_OnClientMoveEventDelegate(_p1, _p2, _p3, _p4, _p5, _p6);
+                m_OnClientMoveEventDelegate(serverId, clientId, oldChannelId, newChannelId, nickname, moveMessage);
         }
 
-        public void OnTalkStatusChangeEvent(ulong _p1, ulong _p2, bool _p3, bool _p4)
+        public void OnTalkStatusChangeEvent(ulong serverId, ulong clientId, bool talking, bool whisper)
         {
             if (m_OnTalkStatusChangeEventDelegate != null)
-                m_OnTalkStatusChangeEventDelegate(_p1, _p2, _p3, _p4);
+                m_OnTalkStatusChangeEventDelegate(serverId, clientId, talking, whisper);
         }
 
-        public void OnClientUpdated(TSClientInfo _p1)
+        public void OnClientUpdated(TSClientInfo client)
         {
             if (m_OnClientUpdatedDelegate != null)
-                m_OnClientUpdatedDelegate(_p1);
+                m_OnClientUpdatedDelegate(client);
         }
 
-        public void OnChannelClientList(ClientListResult _p1)
+        public void OnChannelClientList(ClientListResult list)
         {
             if (m_OnChannelClientListDelegate != null)
-                m_OnChannelClientListDelegate(_p1);
+                m_OnChannelClientListDelegate(list);
         }
 
-        public void OnRequestServerInfo(TSServerInfo _p1)
+        public void OnRequestServerInfo(TSServerInfo server)
         {
             if (m_OnRequestServerInfoDelegate != null)
-                m_OnRequestServerInfoDelegate(_p1);
+                m_OnRequestServerInfoDelegate(server);
         }
 
-        public void OnTextMessageEvent(ulong _p1, short _p2, ulong _p3, ulong _p4, string _p5, string _p6)
+        public void OnTextMessageEvent(ulong serverId, short targetMode, ulong toId, ulong fromId, string fromName, string message)
         {
             if (m_OnTextMessageEventDelegate != null)
-                m_OnTextMessageEventDelegate(_p1, _p2, _p3, _p4, _p5, _p6);
+                m_OnTextMessageEventDelegate(serverId, targetMode, toId, fromId, fromName, message);
         }
 
         /// <summary>
@@ -105,10 +105,10 @@ namespace LorriFen
                 m_OnTSConnectionLostDelegate();
         }
 
-        public void OnClientPokeEvent(ulong _p1, ulong _p2, string _p3, string _p4)
+        public void OnClientPokeEvent(ulong serverId, ulong fromClientId, string fromName, string message)
         {
             if (m_OnClientPokeEventDelegate != null)
-                m_OnClientPokeEventDelegate(_p1, _p2, _p3, _p4);
+                m_OnClientPokeEventDelegate(serverId, fromClientId, fromName, message);
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace LorriFen
             // constructor. If the container does not expose this interface, the COM call reports
             // an error, and the add method that called Init sees it.
             m_ConnectionPointContainer.FindConnectionPoint(ref g, out cp);
-            m_ConnectionPoint = (IConnectionPoint)cp;
+            m_ConnectionPoint = cp;
             // A new list is created on every Init. Init only runs when m_ConnectionPoint is null,
             // so any earlier sinks have already been unadvised and dropped by then.
             m_aEventSinkHelpers = new ArrayList();
@@ -189,7 +189,7 @@ namespace LorriFen
                 // Each handler gets its own sink and its own Advise cookie. The source then calls
                 // every sink for every event, and each sink forwards only the one delegate it
                 // holds. The others are null and are skipped.
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 // The cookie must be kept on the sink, because Unadvise in the matching remove
                 // method needs exactly this value.
                 sink.m_dwCookie = cookie;
@@ -264,7 +264,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnServerDisconnectedDelegate = handler;
@@ -319,7 +319,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnServerConnectedDelegate = handler;
@@ -374,7 +374,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnClientMoveEventDelegate = handler;
@@ -429,7 +429,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnTalkStatusChangeEventDelegate = handler;
@@ -484,7 +484,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnClientUpdatedDelegate = handler;
@@ -539,7 +539,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnChannelClientListDelegate = handler;
@@ -594,7 +594,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnRequestServerInfoDelegate = handler;
@@ -649,7 +649,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnTextMessageEventDelegate = handler;
@@ -704,7 +704,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnTSConnectionLostDelegate = handler;
@@ -759,7 +759,7 @@ namespace LorriFen
                 if (m_ConnectionPoint == null) Init();
                 _ITSWapperEvents_SinkHelper sink = new _ITSWapperEvents_SinkHelper();
                 int cookie = 0;
-                m_ConnectionPoint.Advise((_ITSWapperEvents_SinkHelper)sink, out cookie);
+                m_ConnectionPoint.Advise(sink, out cookie);
                 sink.m_dwCookie = cookie;
 
                 sink.m_OnClientPokeEventDelegate = handler;
@@ -815,9 +815,7 @@ namespace LorriFen
         }
 
     }
-}
-namespace LorriFen
-{
+
     /// <summary>
     /// This is the dual interface of the COM object. DispIds fix the order and identity used by
     /// late-bound callers, so changing them breaks dispatch calls.
